@@ -8,7 +8,7 @@ namespace AgoraCenter.Core;
 public sealed class CatalogLoader
 {
     // Stand-in publisher key: its private half is stubs/catalog-key.pem.
-    public const string PublisherKey = """
+    private const string PublisherKey = """
         -----BEGIN PUBLIC KEY-----
         MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEV2zfhbfCCMaMGXLe1IAvF+WNZ6Mk
         M6CYBdyk7HPURyo60u1NNU0grI+aJNu9RCuGBH3G1V7BCW6ILzrXACkwYw==
