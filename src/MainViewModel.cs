@@ -387,7 +387,6 @@ public sealed class MainViewModel : ObservableObject
         _centerCts = new CancellationTokenSource();
         var ct = _centerCts.Token;
 
-        string? exe = null;
         try
         {
             var progress = new Progress<DownloadProgress>(p =>
@@ -401,7 +400,7 @@ public sealed class MainViewModel : ObservableObject
 
             // The Progress instance was created on the UI thread, so its callbacks are posted back
             // there even though the download runs on the thread pool.
-            exe = await Task.Run(() => _services.Downloader.DownloadVerifiedAsync(
+            var exe = await Task.Run(() => _services.Downloader.DownloadVerifiedAsync(
                 entry.Url, entry.Sha256, progress, ct), ct);
 
             CenterIndeterminate = true;
